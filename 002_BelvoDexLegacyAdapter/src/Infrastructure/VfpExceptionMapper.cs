@@ -12,7 +12,7 @@ internal static class VfpExceptionMapper
     public static ErpException FromComException(System.Runtime.InteropServices.COMException ex, string? serviceName = null)
     {
         var msg = $"Error COM invocando servicio VFP ({serviceName ?? "desconocido"}): {ex.Message}";
-        return new ErpException(msg, ex.HResult, serviceName, inner: ex);
+        return new ErpException(msg, ex.HResult, serviceName, innerException: ex);
     }
 
     public static ErpException FromServiceResponse(dynamic response, string? serviceName = null)
@@ -67,7 +67,7 @@ internal static class VfpExceptionMapper
             errorCode,
             svc,
             errorLine: errorLine,
-            inner: null);
+            innerException: null);
     }
 
     private static string? TryGetString(Func<object?> access)
