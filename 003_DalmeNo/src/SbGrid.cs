@@ -169,10 +169,9 @@ namespace DalmeNo
                 }
                 else if (tipoSubtotal.ToUpper() == "AVG")
                 {
-                    // The fourth config column names the weight field. When it is present, every
-                    // AVG row becomes a weighted average, even if that row leaves the weight field
-                    // blank.
-                    if (configuracionColumnas.Columns.Count > 3)
+                    // The fourth config column names the weight field. An AVG row that fills it
+                    // becomes a weighted average; one that leaves it blank stays a plain average.
+                    if (configuracionColumnas.Columns.Count > 3 && !string.IsNullOrWhiteSpace(row[3].ToString()))
                     {
                         string campoPeso = row[3].ToString();
 
