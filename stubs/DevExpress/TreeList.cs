@@ -21,6 +21,7 @@ namespace DevExpress.XtraTreeList.Nodes
         internal TreeListNode(DataRow fila, TreeNode vista) { Row = fila; Vista = vista; }
 
         internal DataRow Row { get; }
+        internal string Clave { get; set; }
         public TreeListNodes Nodes { get; } = new TreeListNodes();
         public object this[string fieldName] => Row[fieldName];
         public bool HasChildren => Nodes.Count > 0;
@@ -150,7 +151,7 @@ namespace DevExpress.XtraTreeList
         }
 
         public TreeListNode FindNodeByKeyID(object keyID) =>
-            _todos.FirstOrDefault(n => Convert.ToString(n[KeyFieldName]) == Convert.ToString(keyID));
+            _todos.FirstOrDefault(n => n.Clave == Convert.ToString(keyID));
 
         public void MakeNodeVisible(TreeListNode node) => node?.Vista.EnsureVisible();
 
@@ -160,8 +161,9 @@ namespace DevExpress.XtraTreeList
         public void RefreshDataSource()
         {
             var tabla = _dataSource as DataTable;
-            var expandidos = new HashSet<string>(_todos.Where(n => n.Expanded).Select(Clave));
-            string foco = FocusedNode != null ? Clave(FocusedNode) : null;
+            // Las claves se guardan al montar: la fila puede haberse borrado ya.
+            var expandidos = new HashSet<string>(_todos.Where(n => n.Expanded).Select(n => n.Clave));
+            string foco = FocusedNode?.Clave;
 
             _arbol.Nodes.Clear();
             Nodes.Lista.Clear();
@@ -170,7 +172,7 @@ namespace DevExpress.XtraTreeList
 
             foreach (DataRow fila in tabla.Rows)
                 if (fila.RowState != DataRowState.Deleted && fila.RowState != DataRowState.Detached)
-                    _todos.Add(new TreeListNode(fila, new TreeNode()));
+                    _todos.Add(new TreeListNode(fila, new TreeNode()) { Clave = Convert.ToString(fila[KeyFieldName]) });
             foreach (var nodo in _todos)
             {
                 nodo.Vista.Tag = nodo;
@@ -180,8 +182,8 @@ namespace DevExpress.XtraTreeList
                 (nodoPadre?.Vista.Nodes ?? _arbol.Nodes).Add(nodo.Vista);
             }
             ActualizarNodos();
-            foreach (var nodo in _todos.Where(n => expandidos.Contains(Clave(n)))) nodo.Expanded = true;
-            FocusedNode = _todos.FirstOrDefault(n => Clave(n) == foco);
+            foreach (var nodo in _todos.Where(n => expandidos.Contains(n.Clave))) nodo.Expanded = true;
+            FocusedNode = _todos.FirstOrDefault(n => n.Clave == foco);
         }
 
         /// <summary>Vuelve a pedir los iconos, que cambian al expandir o contraer.</summary>
@@ -190,8 +192,6 @@ namespace DevExpress.XtraTreeList
             ActualizarNodos();
             base.Refresh();
         }
-
-        private string Clave(TreeListNode nodo) => Convert.ToString(nodo[KeyFieldName]);
 
         private void ActualizarNodos()
         {
