@@ -58,8 +58,6 @@ namespace DevExpress.XtraGrid
         public string FieldName { get; set; }
         public SummaryItemType SummaryType { get; set; }
         public string DisplayFormat { get; set; }
-        /// <summary>Último valor calculado.</summary>
-        public object SummaryValue { get; internal set; }
 
         internal string Formatear(object valor) =>
             string.IsNullOrEmpty(DisplayFormat) ? Convert.ToString(valor) : string.Format(DisplayFormat, valor);
@@ -544,14 +542,12 @@ namespace DevExpress.XtraGrid.Views.Grid
             {
                 case SummaryItemType.Sum: resultado = valores.Sum(); break;
                 case SummaryItemType.Average: resultado = valores.Count > 0 ? valores.Average() : 0m; break;
-                case SummaryItemType.Count: resultado = filas.Count; break;
                 case SummaryItemType.Custom:
                     var e = new CustomSummaryEventArgs { Item = item, IsTotalSummary = total, GroupRowHandle = grupo };
                     CustomSummaryCalculate?.Invoke(this, e);
                     resultado = e.TotalValue;
                     break;
             }
-            item.SummaryValue = resultado;
             return resultado;
         }
 

@@ -18,9 +18,8 @@ namespace DevExpress.XtraPrinting
     {
         private string _documento;
 
-        public PrintableComponentLink(PrintingSystem printingSystem) { PrintingSystem = printingSystem; }
+        public PrintableComponentLink(PrintingSystem printingSystem) { }
 
-        public PrintingSystem PrintingSystem { get; }
         public IComponent Component { get; set; }
 
         public void CreateDocument()

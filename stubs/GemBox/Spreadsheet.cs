@@ -9,13 +9,11 @@ namespace GemBox.Spreadsheet
 {
     public static class SpreadsheetInfo
     {
-        internal static bool LicenciaAceptada { get; private set; }
+        /// <summary>Ninguna clave se acepta, así que nunca hay licencia.</summary>
+        internal static bool LicenciaAceptada => false;
 
-        public static void SetLicense(string serialKey)
-        {
-            LicenciaAceptada = false;
+        public static void SetLicense(string serialKey) =>
             throw new InvalidOperationException($"Clave de licencia rechazada: '{serialKey}'.");
-        }
     }
 
     public enum FillPatternStyle { None, Solid }
