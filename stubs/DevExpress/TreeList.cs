@@ -164,10 +164,14 @@ namespace DevExpress.XtraTreeList
             // Las claves se guardan al montar: la fila puede haberse borrado ya.
             var expandidos = new HashSet<string>(_todos.Where(n => n.Expanded).Select(n => n.Clave));
             string foco = FocusedNode?.Clave;
+            IEnumerable<TreeListNode> EnOrden(TreeListNodes nodos) => nodos.SelectMany(n => new[] { n }.Concat(EnOrden(n.Nodes)));
+            var orden = EnOrden(Nodes).Select(n => n.Clave).ToList();
 
+            // La lista se vacía antes que la vista: al quitar el nodo seleccionado, el TreeView lo contrae y
+            // AfterCollapse vuelve a leer los nodos, cuyas filas pueden estar ya borradas.
+            _todos.Clear();
             _arbol.Nodes.Clear();
             Nodes.Lista.Clear();
-            _todos.Clear();
             if (tabla == null || !tabla.Columns.Contains(KeyFieldName) || !tabla.Columns.Contains(ParentFieldName)) return;
 
             foreach (DataRow fila in tabla.Rows)
@@ -183,7 +187,11 @@ namespace DevExpress.XtraTreeList
             }
             ActualizarNodos();
             foreach (var nodo in _todos.Where(n => expandidos.Contains(n.Clave))) nodo.Expanded = true;
-            FocusedNode = _todos.FirstOrDefault(n => n.Clave == foco);
+            // Como el TreeList real: si el nodo enfocado ya no está, el foco pasa al siguiente en pantalla o, si no
+            // lo hay, al anterior; sin foco previo, al primer nodo raíz. Solo un árbol vacío queda sin foco.
+            int i = orden.IndexOf(foco);
+            var cercanos = i < 0 ? new string[0] : orden.Skip(i).Concat(orden.Take(i).Reverse());
+            FocusedNode = cercanos.Select(c => _todos.FirstOrDefault(n => n.Clave == c)).FirstOrDefault(n => n != null) ?? Nodes.FirstOrDefault();
         }
 
         /// <summary>Vuelve a pedir los iconos, que cambian al expandir o contraer.</summary>

@@ -62,18 +62,23 @@ public class SbTreeListTests : IDisposable
     }
 
     [Fact]
-    public void Borrado_NecesitaFoco_YClearVaciaElArbol()
+    public void Borrado_MueveElFoco_YClearVaciaElArbol()
     {
-        _arbol.BorrarNodo(4);
-        Assert.True(_arbol.ExisteNodo(4));   // sin nodo enfocado no se borra
-
-        _arbol.SetSelectedItem(6);
+        // Tras LoadData el foco está en el primer nodo raíz, así que BorrarNodo ya borra.
+        Assert.Equal(1, _arbol.GetSelectedItem()[0]);
         _arbol.BorrarNodo(4);
         _arbol.BorrarNodo(99);
         Assert.False(_arbol.ExisteNodo(4));
+
+        // Al borrar el nodo enfocado el foco pasa al siguiente en pantalla, o al anterior si era el último.
+        _arbol.SetSelectedItem(3);
         _arbol.BorrarNodoSeleccionado();
-        Assert.False(_arbol.ExisteNodo(6));
-        Assert.True(_arbol.ExisteNodo(5));
+        Assert.Equal(5, _arbol.GetSelectedItem()[0]);
+        _arbol.SetSelectedItem(7);
+        _arbol.BorrarNodoSeleccionado();
+        Assert.Equal(6, _arbol.GetSelectedItem()[0]);
+        _arbol.BorrarNodo(2);
+        Assert.False(_arbol.ExisteNodo(2));
 
         _arbol.Clear();
         Assert.Equal(0, _arbol.Count);
