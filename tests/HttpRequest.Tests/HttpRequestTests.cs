@@ -68,6 +68,23 @@ public class HttpRequestTests : IDisposable
 
         Assert.Contains("cuerpo (5 bytes)", http.ResponseText);
         Assert.Contains("cabecera Content-Type: application/octet-stream", http.ResponseText);
+
+        http.Send("/no/existe.bin");
+        Assert.Equal(0, http.StatusCode);
+        Assert.Equal("Archivo no encontrado:/no/existe.bin", http.StatusText);
+    }
+
+    [Fact]
+    public void Send_ContentTypeConCharsetOSinContentType_EnviaElCuerpo()
+    {
+        var http = new CalreRen_HttpRequest().Open("POST", _url + "/recurso")
+            .SetRequestHeader("Content-Type", "application/json; charset=utf-8")
+            .Send("{\"a\":1}");
+        Assert.Contains("cuerpo (7 bytes): {\"a\":1}", http.ResponseText);
+        Assert.Contains("cabecera Content-Type: application/json; charset=utf-8", http.ResponseText);
+
+        http.Reset().Open("POST", _url + "/recurso").Send("hola");
+        Assert.Contains("cuerpo (4 bytes): hola", http.ResponseText);
     }
 
     [Fact]
@@ -205,13 +222,39 @@ public class SseClientTests : IDisposable
 
         Assert.True(sse.Connect(_url + "/sse", registro));
 
-        Assert.Equal(new[] { "open", "saludo=hola Bearer tok", "datos=linea 1\\nlinea 2", "message=fin" }, registro.Esperar(4));
-        Assert.True(sse.IsConnected());
-        Assert.Equal(CalreRen_SseClient.SSE_STATE_OPEN, sse.ConnectionState);
+        Assert.Equal(new[] { "open", "saludo=hola Bearer tok", "datos=linea 1\nlinea 2", "message=fin" }, registro.Esperar(4));
+        // El servidor cierra el flujo tras el último evento.
+        Assert.Equal("close", registro.Esperar(1)[0]);
+        Assert.False(sse.IsConnected());
+        Assert.Equal(CalreRen_SseClient.SSE_STATE_CLOSED, sse.ConnectionState);
 
         sse.Disconnect();
-        Assert.Equal("close", registro.Esperar(1)[0]);
-        Assert.Equal(CalreRen_SseClient.SSE_STATE_CLOSED, sse.ConnectionState);
+        Assert.False(registro.Eventos.TryTake(out _, 500));
+    }
+
+    [Fact]
+    public void Disconnect_ConIntentoPendiente_LoCancela()
+    {
+        // Un servidor que acepta la conexión y nunca responde.
+        var mudo = new TcpListener(IPAddress.Loopback, 0);
+        mudo.Start();
+        try
+        {
+            var registro = new Registro();
+            var sse = new CalreRen_SseClient();
+            sse.Connect($"http://127.0.0.1:{((IPEndPoint)mudo.LocalEndpoint).Port}/sse", registro);
+            Thread.Sleep(300);
+            sse.Disconnect();
+            Assert.Equal("close", registro.Esperar(1)[0]);
+            Assert.Equal(CalreRen_SseClient.SSE_STATE_CLOSED, sse.ConnectionState);
+
+            // Durante la espera antes de reconectar ("retry: 300").
+            sse.Connect(_url + "/sse?falla=1", registro);
+            Assert.Equal(new[] { "open", "saludo=hola anonimo", "datos=linea 1\nlinea 2", "error" }, registro.Esperar(4));
+            sse.Disconnect();
+            Assert.False(registro.Eventos.TryTake(out var tarde, 1500), tarde);
+        }
+        finally { mudo.Stop(); }
     }
 
     [Fact]
@@ -223,7 +266,7 @@ public class SseClientTests : IDisposable
         sse.Connect(_url + "/sse?falla=1", registro);
 
         // Tras el corte solo llega el evento posterior al último id recibido.
-        Assert.Equal(new[] { "open", "saludo=hola Basic YTpi", "datos=linea 1\\nlinea 2", "error", "open", "message=fin" },
+        Assert.Equal(new[] { "open", "saludo=hola Basic YTpi", "datos=linea 1\nlinea 2", "error", "open", "message=fin" },
             registro.Esperar(6));
         sse.Dispose();
     }
@@ -239,5 +282,9 @@ public class SseClientTests : IDisposable
         Assert.Equal(new[] { "error", "error", "close" }, registro.Esperar(3));
         Assert.False(sse.IsConnected());
         Assert.Equal(CalreRen_SseClient.SSE_STATE_CLOSED, sse.ConnectionState);
+
+        // Una URL mal formada se avisa igual, sin tumbar el proceso.
+        sse.Connect("http://", registro);
+        Assert.Equal(new[] { "error", "error", "close" }, registro.Esperar(3));
     }
 }

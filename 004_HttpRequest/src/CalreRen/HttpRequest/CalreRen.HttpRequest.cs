@@ -468,12 +468,11 @@ namespace CalreRen.HttpRequest
                     foreach (var header in oHeaders)
                     {
                         // Content-Type is pulled out to pick the body type rather than sent as a
-                        // header. Matching is by substring on the lower-cased name, and the value
-                        // must exactly equal one of the cases below, so "application/json;
-                        // charset=utf-8" produces no body.
+                        // header. Matching is by substring on the lower-cased name, and only the
+                        // media type counts, so "application/json; charset=utf-8" picks JSON.
                         if (header.Key.ToLower().Contains("content-type"))
                         {
-                            body_Type = header.Value.ToLower();
+                            body_Type = header.Value.Split(';')[0].Trim().ToLower();
                             continue;
                         }
                         _httpClient.DefaultRequestHeaders.Add(header.Key, header.Value);
@@ -497,14 +496,20 @@ namespace CalreRen.HttpRequest
                                 break;
                             case "application/octet-stream":
                                 // For octet-stream, tcBody is read as a file path; if the file
-                                // does not exist, the request goes out with no body.
+                                // does not exist, nothing is sent and the error is reported.
                                 if (File.Exists(tcBody))
                                 {
                                     content = new ByteArrayContent(File.ReadAllBytes(tcBody));
                                     content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
                                 }
+                                else
+                                {
+                                    throw new Exception($"Archivo no encontrado:{tcBody}");
+                                }
                                 break;
                             default:
+                                // With no Content-Type the body goes as text/plain; any other type as given.
+                                content = new StringContent(tcBody, Encoding.UTF8, body_Type == "" ? "text/plain" : body_Type);
                                 break;
                         }
                     }
@@ -612,12 +617,20 @@ namespace CalreRen.HttpRequest
 
         /// <summary>
         /// Takes seconds and updates the live client; Reset keeps the new value. HttpClient rejects
-        /// a Timeout change after its first request, and that exception reaches the caller.
+        /// a Timeout change after its first request: that goes through HandleError, and the new
+        /// value takes effect at the next Reset.
         /// </summary>
         public CalreRen_HttpRequest SetTimeout(int seconds)
         {
-            _defaultTimeout = TimeSpan.FromSeconds(seconds);
-            _httpClient.Timeout = _defaultTimeout;
+            try
+            {
+                _defaultTimeout = TimeSpan.FromSeconds(seconds);
+                _httpClient.Timeout = _defaultTimeout;
+            }
+            catch (Exception ex)
+            {
+                HandleError(ex);
+            }
             return this;
         }
 
@@ -697,9 +710,8 @@ namespace CalreRen.HttpRequest
         {
             try
             {
-                // _isConnected turns true only after a successful response, so calling Connect
-                // again during a pending first attempt does not cancel that attempt.
-                if (_isConnected)
+                // Cancels an earlier connection, also one still pending or waiting to reconnect.
+                if (_eventSource != null)
                 {
                     Disconnect();
                 }
@@ -738,17 +750,18 @@ namespace CalreRen.HttpRequest
         {
             try
             {
-                // Does nothing before the stream has opened, so the source made by Connect is
-                // neither cancelled nor disposed at that stage.
-                if (_isConnected && _eventSource != null)
+                // Also cancels a first attempt or a reconnect wait still pending. OnClose is raised
+                // only if the connection had not already been reported closed.
+                if (_eventSource != null)
                 {
+                    bool yaCerrada = _connectionState == SSE_STATE_CLOSED;
                     _eventSource.Cancel();
                     _eventSource.Dispose();
                     _eventSource = null;
                     _isConnected = false;
                     _connectionState = SSE_STATE_CLOSED;
 
-                    if (_eventHandler != null)
+                    if (_eventHandler != null && !yaCerrada)
                     {
                         _eventHandler.OnClose();
                     }
@@ -831,20 +844,20 @@ namespace CalreRen.HttpRequest
         /// </summary>
         private async void StartEventSourceConnection(CancellationToken cancellationToken)
         {
-            var request = new HttpRequestMessage(HttpMethod.Get, _url);
-            request.Headers.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("text/event-stream"));
-            request.Headers.Add("Cache-Control", "no-cache");
-
-            // Si tenemos un ID de último evento, lo incluimos
-            if (!string.IsNullOrEmpty(_lastEventId))
-            {
-                // Resent on reconnect so the server can resume after the last event that carried
-                // an id.
-                request.Headers.Add("Last-Event-ID", _lastEventId);
-            }
-
             try
             {
+                var request = new HttpRequestMessage(HttpMethod.Get, _url);
+                request.Headers.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("text/event-stream"));
+                request.Headers.Add("Cache-Control", "no-cache");
+
+                // Si tenemos un ID de último evento, lo incluimos
+                if (!string.IsNullOrEmpty(_lastEventId))
+                {
+                    // Resent on reconnect so the server can resume after the last event that carried
+                    // an id.
+                    request.Headers.Add("Last-Event-ID", _lastEventId);
+                }
+
                 using (var response = await _httpClient.SendAsync(
                     request,
                     HttpCompletionOption.ResponseHeadersRead,
@@ -874,8 +887,6 @@ namespace CalreRen.HttpRequest
                         string data = "";
                         string eventId = "";
 
-                        // A normal end of stream leaves this loop without an error, reconnection
-                        // or OnClose, and _isConnected stays true.
                         while (!reader.EndOfStream && !cancellationToken.IsCancellationRequested)
                         {
                             string line = await reader.ReadLineAsync();
@@ -920,10 +931,9 @@ namespace CalreRen.HttpRequest
                                 }
                                 else
                                 {
-                                    // Joins lines with a literal backslash followed by n, not a
-                                    // newline; for example, "data: a" and "data: b" give "a\nb" as
-                                    // four characters.
-                                    data += "\\n" + line.Substring(5).Trim();
+                                    // Joins lines with a newline; for example, "data: a" and
+                                    // "data: b" give "a", newline, "b".
+                                    data += "\n" + line.Substring(5).Trim();
                                 }
                             }
                             else if (line.StartsWith("id:"))
@@ -939,6 +949,18 @@ namespace CalreRen.HttpRequest
                                     // reconnect wait to 5 s.
                                     _reconnectTime = retryMs;
                                 }
+                            }
+                        }
+
+                        // The server closed the stream: the connection ends, without reconnecting.
+                        if (!cancellationToken.IsCancellationRequested)
+                        {
+                            _isConnected = false;
+                            _connectionState = SSE_STATE_CLOSED;
+
+                            if (_eventHandler != null)
+                            {
+                                _eventHandler.OnClose();
                             }
                         }
                     }
@@ -969,14 +991,15 @@ namespace CalreRen.HttpRequest
                 }
                 else
                 {
+                    // By this point the state is already CLOSED, so Disconnect only releases the
+                    // token source and OnClose is raised only once, by the call below. It goes
+                    // first so that a Connect made from OnClose keeps its own token source.
+                    Disconnect();
                     if (_eventHandler != null)
                     {
                         _eventHandler.OnError("Se excedió el número máximo de intentos de reconexión");
                         _eventHandler.OnClose();
                     }
-                    // By this point _isConnected is already false, so Disconnect does nothing and
-                    // OnClose is raised only once, by the call above.
-                    Disconnect();
                 }
             }
             catch (Exception ex)
