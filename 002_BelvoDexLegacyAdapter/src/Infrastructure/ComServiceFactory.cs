@@ -68,9 +68,9 @@ internal sealed class ComServiceFactory : IComServiceFactory, IDisposable
         if (string.IsNullOrWhiteSpace(_options.BinPath)) return;
 
         var current = Environment.GetEnvironmentVariable("PATH") ?? "";
-        // The substring test skips prepending when PATH already contains the folder, which stops
+        // Prepending is skipped only when the folder is already the first PATH entry, which stops
         // duplicates on repeated setups.
-        if (!current.Contains(_options.BinPath, StringComparison.OrdinalIgnoreCase))
+        if (!current.Split(';')[0].Equals(_options.BinPath, StringComparison.OrdinalIgnoreCase))
         {
             // The folder goes first so the engine's own DLLs win over copies found elsewhere; this
             // changes PATH for the whole process.

@@ -55,9 +55,9 @@ internal sealed class StaTaskScheduler : TaskScheduler, IDisposable
         if (_disposed) return;
         _disposed = true;
         _queue.CompleteAdding();
-        // Waits at most five seconds; a call still running keeps the background thread alive while
-        // the queue is disposed.
-        _staThread.Join(TimeSpan.FromSeconds(5));
-        _queue.Dispose();
+        // Waits at most five seconds; a call still running keeps the background thread alive, and
+        // the queue is then left undisposed so that thread can still finish enumerating it.
+        if (_staThread.Join(TimeSpan.FromSeconds(5)))
+            _queue.Dispose();
     }
 }
