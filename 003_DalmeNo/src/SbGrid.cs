@@ -31,6 +31,7 @@ namespace DalmeNo
         private DevExpress.XtraGrid.Views.Grid.RowCellClickEventHandler _rowCellClickHandler;
         private DevExpress.XtraGrid.Views.Grid.ColumnHeaderCustomDrawEventHandler _drawHeaderHandler;
         private MouseEventHandler _mouseDownHandler;
+        private DevExpress.Data.CustomSummaryEventHandler _promedioPonderadoHandler;
 
         public SbGrid()
         {
@@ -138,8 +139,12 @@ namespace DalmeNo
         {
 
             // Columns are cleared first, so only fields listed in the config table are shown. Any
-            // other data columns stay bound but are hidden.
+            // other data columns stay bound but are hidden. Group summaries and weighted-average
+            // handlers from an earlier load go too.
             gridView.Columns.Clear();
+            gridView.GroupSummary.Clear();
+            gridView.CustomSummaryCalculate -= _promedioPonderadoHandler;
+            _promedioPonderadoHandler = null;
 
             foreach (DataRow row in configuracionColumnas.Rows)
             {
@@ -195,7 +200,7 @@ namespace DalmeNo
                         gridView.GroupSummary.Add(weightedAverageSummary);
 
                         // Evento para calcular promedio ponderado custom
-                        gridView.CustomSummaryCalculate += (s, e) =>
+                        DevExpress.Data.CustomSummaryEventHandler promedioPonderado = (s, e) =>
                         {
                             if (e.Item == weightedAverageSummary || e.Item == totalWeightedAverageSummary)
                             {
@@ -216,7 +221,7 @@ namespace DalmeNo
                                         int childRowHandle = view.GetChildRowHandle(groupRowHandle, i);
                                         object value = view.GetRowCellValue(childRowHandle, columnName);
                                         object weight = view.GetRowCellValue(childRowHandle, campoPeso);
-                                        if (value != null && weight != null)
+                                        if (value != null && weight != null && !(value is DBNull) && !(weight is DBNull))
                                         {
                                             double v = Convert.ToDouble(value);
                                             double w = Convert.ToDouble(weight);
@@ -232,7 +237,7 @@ namespace DalmeNo
                                     {
                                         object value = view.GetRowCellValue(i, columnName);
                                         object weight = view.GetRowCellValue(i, campoPeso);
-                                        if (value != null && weight != null)
+                                        if (value != null && weight != null && !(value is DBNull) && !(weight is DBNull))
                                         {
                                             double v = Convert.ToDouble(value);
                                             double w = Convert.ToDouble(weight);
@@ -244,11 +249,14 @@ namespace DalmeNo
 
                                 // Weighted average is sum(value*weight)/sum(weight). For example,
                                 // values 10 and 20 with weights 1 and 3 give (10*1 + 20*3) / 4 =
-                                // 17.5. When the total weight is zero or no row has both values,
-                                // the result is 0 instead of dividing by zero.
+                                // 17.5. Rows with an empty (DBNull) value or weight are left out.
+                                // When the total weight is zero or no row has both values, the
+                                // result is 0 instead of dividing by zero.
                                 e.TotalValue = totalWeight > 0 ? (object)(weightedSum / totalWeight) : 0;
                             }
                         };
+                        gridView.CustomSummaryCalculate += promedioPonderado;
+                        _promedioPonderadoHandler += promedioPonderado;
                     }
                     else
                     {
@@ -724,8 +732,9 @@ namespace DalmeNo
             // Open HKCR\CLSID\{guid}\InprocServer32 for write access
             RegistryKey rk = k.OpenSubKey(@"InprocServer32", true);
 
-            // Delete the 'CodeBase' key, but don't throw an exception if it does not exist
-            k.DeleteSubKey("CodeBase", false);
+            // Delete the 'CodeBase' value, but don't throw an exception if it does not exist
+            rk.DeleteValue("CodeBase", false);
+            rk.Close();
 
             // Close the key
             k.Close();

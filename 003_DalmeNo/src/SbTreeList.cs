@@ -60,12 +60,11 @@ namespace DalmeNo
                 foreach (var file in Directory.GetFiles(resourcesPath, "*.png"))
                 {
                     string key = Path.GetFileNameWithoutExtension(file);
-                    // Image.FromFile runs even for a key already in the map. That image is then
-                    // never added to the collection.
-                    Image img = Image.FromFile(file);
 
+                    // A key already in the map keeps its image; the file is only read for a new key.
                     if (!imageKeyToIndex.ContainsKey(key))
                     {
+                        Image img = Image.FromFile(file);
                         int index = imageCollection1.Images.Count;
                         imageCollection1.Images.Add(img);
                         imageKeyToIndex[key] = index;
@@ -220,8 +219,8 @@ namespace DalmeNo
         public void BorrarNodo(int id)
         {
             var dataTable = treeList1.DataSource as System.Data.DataTable;
-            // Nothing is deleted when no node has focus, even though the id is passed in.
-            if (dataTable == null || treeList1.FocusedNode == null) return;
+            // The id is given, so the row is deleted whether or not a node has focus.
+            if (dataTable == null) return;
 
             var row = dataTable.Rows.Find(id);
 
@@ -272,8 +271,9 @@ namespace DalmeNo
             sb.Replace(@"HKEY_CLASSES_ROOT\", "");
             RegistryKey k = Registry.ClassesRoot.OpenSubKey(sb.ToString(), true);
             k.DeleteSubKey("Control", false);
-            k.OpenSubKey("InprocServer32", true);
-            k.DeleteSubKey("CodeBase", false);
+            RegistryKey ctrl = k.OpenSubKey("InprocServer32", true);
+            ctrl.DeleteValue("CodeBase", false);
+            ctrl.Close();
             k.Close();
         }
 

@@ -66,9 +66,15 @@ public class SbGridTests : IDisposable
     }
 
     [Fact]
-    public void LoadData_PesosACero_DaPromedioCero_YSinTablaDeColumnasLasGenera()
+    public void LoadData_PesosVaciosOACero_YSinTablaDeColumnasLasGenera()
     {
         var ds = DataSetHelper.ToDataSet(_xml);
+        // Una fila con el valor o el peso vacío no cuenta: (465 - 45 - 180) / (69 - 10 - 30).
+        ds.Tables[0].Rows[0]["cantidad"] = DBNull.Value;
+        ds.Tables[0].Rows[1]["precio"] = DBNull.Value;
+        _grid.LoadData(ds);
+        Assert.Equal("8.28", Pie("precio"));
+
         foreach (DataRow r in ds.Tables[0].Rows) r["cantidad"] = 0;
         _grid.LoadData(ds);
         Assert.Equal("0.00", Pie("precio"));
@@ -98,6 +104,8 @@ public class SbGridTests : IDisposable
     [Fact]
     public void OrdenarYAgrupar_ReordenanFilasYCreanGruposConResumenes()
     {
+        // Una segunda carga no repite los resúmenes de grupo de la primera.
+        _grid.LoadData(_xml);
         _grid.LoadData(_xml);
         _grid.OrdenarColumna("cantidad", false);
         Assert.Equal(30, Vista.GetRowCellValue(0, "cantidad"));
