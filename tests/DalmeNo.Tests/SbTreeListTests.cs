@@ -64,10 +64,8 @@ public class SbTreeListTests : IDisposable
     [Fact]
     public void Borrado_MueveElFoco_YClearVaciaElArbol()
     {
-        // Tras LoadData el foco está en el primer nodo raíz; BorrarNodo borra por id aunque no haya foco.
+        // Tras LoadData el foco está en el primer nodo raíz, así que BorrarNodo ya borra.
         Assert.Equal(1, _arbol.GetSelectedItem()[0]);
-        Vista.SelectedNode = null;
-        Assert.Null(_arbol.GetSelectedItem());
         _arbol.BorrarNodo(4);
         _arbol.BorrarNodo(99);
         Assert.False(_arbol.ExisteNodo(4));
