@@ -24,7 +24,7 @@ namespace DalmeNo
         private DevExpress.XtraBars.BarButtonItem bbiEdit;
         private DevExpress.XtraBars.BarButtonItem bbiDelete;
         private DevExpress.XtraBars.BarButtonItem bbiRefresh;
-        private DevExpress.XtraBars.BarButtonItem barButtonItem1;
+        private DevExpress.XtraBars.BarButtonItem bbiExportToExcel;
 
 
 
@@ -48,7 +48,7 @@ namespace DalmeNo
             this.bbiEdit = new DevExpress.XtraBars.BarButtonItem();
             this.bbiDelete = new DevExpress.XtraBars.BarButtonItem();
             this.bbiRefresh = new DevExpress.XtraBars.BarButtonItem();
-            this.barButtonItem1 = new DevExpress.XtraBars.BarButtonItem();
+            this.bbiExportToExcel = new DevExpress.XtraBars.BarButtonItem();
             this.ribbonPage1 = new DevExpress.XtraBars.Ribbon.RibbonPage();
             this.ribbonPageGroup1 = new DevExpress.XtraBars.Ribbon.RibbonPageGroup();
             this.ribbonPageGroup2 = new DevExpress.XtraBars.Ribbon.RibbonPageGroup();
@@ -96,7 +96,7 @@ namespace DalmeNo
             this.bbiEdit,
             this.bbiDelete,
             this.bbiRefresh,
-            this.barButtonItem1});
+            this.bbiExportToExcel});
             this.ribbonControl.Location = new System.Drawing.Point(0, 0);
             this.ribbonControl.MaxItemId = 21;
             this.ribbonControl.Name = "ribbonControl";
@@ -153,14 +153,14 @@ namespace DalmeNo
             this.bbiRefresh.Name = "bbiRefresh";
             this.bbiRefresh.Visibility = DevExpress.XtraBars.BarItemVisibility.Never;
             // 
-            // barButtonItem1
+            // bbiExportToExcel
             // 
-            this.barButtonItem1.Caption = "Exportar a Excel";
-            this.barButtonItem1.Id = 20;
-            this.barButtonItem1.ImageOptions.Image = global::DalmeNo.Properties.Resources.exporttoxls_16x16;
-            this.barButtonItem1.ImageOptions.LargeImage = global::DalmeNo.Properties.Resources.exporttoxls_32x32;
-            this.barButtonItem1.Name = "barButtonItem1";
-            this.barButtonItem1.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.barButtonItem1_ItemClick);
+            this.bbiExportToExcel.Caption = "Exportar a Excel";
+            this.bbiExportToExcel.Id = 20;
+            this.bbiExportToExcel.ImageOptions.Image = global::DalmeNo.Properties.Resources.exporttoxls_16x16;
+            this.bbiExportToExcel.ImageOptions.LargeImage = global::DalmeNo.Properties.Resources.exporttoxls_32x32;
+            this.bbiExportToExcel.Name = "bbiExportToExcel";
+            this.bbiExportToExcel.ItemClick += new DevExpress.XtraBars.ItemClickEventHandler(this.bbiExportToExcel_ItemClick);
             // 
             // ribbonPage1
             // 
@@ -186,7 +186,7 @@ namespace DalmeNo
             this.ribbonPageGroup2.AllowTextClipping = false;
             this.ribbonPageGroup2.CaptionButtonVisible = DevExpress.Utils.DefaultBoolean.False;
             this.ribbonPageGroup2.ItemLinks.Add(this.bbiPrintPreview);
-            this.ribbonPageGroup2.ItemLinks.Add(this.barButtonItem1);
+            this.ribbonPageGroup2.ItemLinks.Add(this.bbiExportToExcel);
             this.ribbonPageGroup2.Name = "ribbonPageGroup2";
             this.ribbonPageGroup2.Text = "Print and Export";
             // 

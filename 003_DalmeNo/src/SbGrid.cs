@@ -82,7 +82,7 @@ namespace DalmeNo
             }
         }
 
-        private void barButtonItem1_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
+        private void bbiExportToExcel_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
         {
 
             gridView.RefreshData();
@@ -160,10 +160,10 @@ namespace DalmeNo
                 // one, adds no summary.
                 if (tipoSubtotal.ToUpper() == "SUM")
                 {
-                    // ✅ Sumatorio de la columna (subtotales por grupo y total general)
+                    // Sumatorio de la columna (subtotales por grupo y total general)
                     column.Summary.Add(DevExpress.Data.SummaryItemType.Sum, columnName, "{0:N2}");
 
-                    // ✅ Sumatorio en cada grupo
+                    // Sumatorio en cada grupo
                     gridView.GroupSummary.Add(new DevExpress.XtraGrid.GridGroupSummaryItem
                     {
                         FieldName = columnName,
@@ -279,7 +279,7 @@ namespace DalmeNo
                 }
             }
 
-            // ✅ Mostrar footer y panel de agrupación
+            // Mostrar footer y panel de agrupación
             gridView.OptionsView.ShowFooter = true;
             gridView.OptionsView.ShowGroupPanel = true;
         }
@@ -454,30 +454,30 @@ namespace DalmeNo
         [ComVisible(true)]
         public void AgregarColumnaSeleccion()
         {
-            // ✅ 1. Siempre leer del gridControl (fuente real)
+            // Siempre leer del gridControl (fuente real)
             var table = gridControl.DataSource as DataTable;
             if (table == null) return;
 
-            // ✅ 2. Eliminar columna si existe pero NO es Boolean
+            // Eliminar columna si existe pero NO es Boolean
             if (table.Columns.Contains("Seleccionado") &&
                 table.Columns["Seleccionado"].DataType != typeof(bool))
             {
                 table.Columns.Remove("Seleccionado");
             }
 
-            // ✅ 3. Crear columna booleana
+            // Crear columna booleana
             if (!table.Columns.Contains("Seleccionado"))
                 table.Columns.Add("Seleccionado", typeof(bool));
 
-            // ✅ 4. Poner todas las filas a false
+            // Poner todas las filas a false
             foreach (DataRow row in table.Rows)
                 row["Seleccionado"] = false;
 
-            // ✅ 5. Refrescar columnas del grid
+            // Refrescar columnas del grid
             if (gridView.Columns["Seleccionado"] != null)
                 gridView.Columns.Remove(gridView.Columns["Seleccionado"]);
 
-            // ✅ 6. LIMPIAR EVENTOS PREVIOS (MUY IMPORTANTE PARA COM)
+            // LIMPIAR EVENTOS PREVIOS (MUY IMPORTANTE PARA COM)
             if (_rowCellClickHandler != null)
                 gridView.RowCellClick -= _rowCellClickHandler;
 
@@ -487,7 +487,7 @@ namespace DalmeNo
             if (_mouseDownHandler != null)
                 gridView.MouseDown -= _mouseDownHandler;
 
-            // ✅ 7. Crear columna visual
+            // Crear columna visual
             var columna = new DevExpress.XtraGrid.Columns.GridColumn
             {
                 FieldName = "Seleccionado",
@@ -500,7 +500,7 @@ namespace DalmeNo
             // The mark column is always placed first.
             columna.VisibleIndex = 0;
 
-            // ✅ 8. Repository real (COM-safe)
+            // Repository real (COM-safe)
             var repository = new DevExpress.XtraEditors.Repository.RepositoryItemCheckEdit
             {
                 ValueChecked = true,
@@ -512,11 +512,11 @@ namespace DalmeNo
             gridView.GridControl.RepositoryItems.Add(repository);
             columna.ColumnEdit = repository;
 
-            // ✅ 9. No editable (el marcado se gestiona con el click)
+            // No editable (el marcado se gestiona con el click)
             gridView.OptionsBehavior.Editable = false;
 
             // =====================================================
-            // ✅ CLICK EN CELDAS (LÓGICA PARA CADA FILA)
+            // CLICK EN CELDAS (LÓGICA PARA CADA FILA)
             // =====================================================
 
             _rowCellClickHandler = (s, e) =>
@@ -549,7 +549,7 @@ namespace DalmeNo
             gridView.RowCellClick += _rowCellClickHandler;
 
             // =====================================================
-            // ✅ CHECK EN CABECERA (SELECCIONAR TODO)
+            // CHECK EN CABECERA (SELECCIONAR TODO)
             // =====================================================
 
             _drawHeaderHandler = (s, e) =>
@@ -588,7 +588,7 @@ namespace DalmeNo
             gridView.CustomDrawColumnHeader += _drawHeaderHandler;
 
             // =====================================================
-            // ✅ CLICK EN EL CHECK DE LA CABECERA (SELECCIONAR TODOS)
+            // CLICK EN EL CHECK DE LA CABECERA (SELECCIONAR TODOS)
             // =====================================================
 
             _mouseDownHandler = (s, e) =>
@@ -618,7 +618,7 @@ namespace DalmeNo
 
             gridView.MouseDown += _mouseDownHandler;
 
-            // ✅ 10. Refrescar
+            // Refrescar
             bColumnaSeleccion = true;
             gridView.RefreshData();
         }

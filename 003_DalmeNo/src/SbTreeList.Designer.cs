@@ -31,10 +31,10 @@ namespace DalmeNo
             this.treeList1.OptionsBehavior.Editable = false;
             this.treeList1.Size = new System.Drawing.Size(150, 150);
             this.treeList1.TabIndex = 0;
-            this.treeList1.GetSelectImage += new DevExpress.XtraTreeList.GetSelectImageEventHandler(this.treeList1_GetSelectImage_1);
+            this.treeList1.GetSelectImage += new DevExpress.XtraTreeList.GetSelectImageEventHandler(this.treeList1_GetSelectImage);
             this.treeList1.AfterExpand += new DevExpress.XtraTreeList.NodeEventHandler(this.treeList1_AfterExpand);
             this.treeList1.AfterCollapse += new DevExpress.XtraTreeList.NodeEventHandler(this.treeList1_AfterCollapse);
-            this.treeList1.DoubleClick += new System.EventHandler(this.treeList1_DoubleClick_1);
+            this.treeList1.DoubleClick += new System.EventHandler(this.treeList1_DoubleClick);
             this.treeList1.KeyDown += new System.Windows.Forms.KeyEventHandler(this.treeList1_KeyDown);
             // 
             // imageCollection1

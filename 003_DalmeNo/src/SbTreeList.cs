@@ -257,10 +257,10 @@ namespace DalmeNo
             RegistryKey k = Registry.ClassesRoot.OpenSubKey(sb.ToString(), true);
             // The Control subkey lets ActiveX hosts list this class as an insertable control.
             k.CreateSubKey("Control").Close();
-            RegistryKey ctrl = k.OpenSubKey("InprocServer32", true);
+            RegistryKey inprocServer = k.OpenSubKey("InprocServer32", true);
             // CodeBase lets the host load the assembly from its file path without the GAC.
-            ctrl.SetValue("CodeBase", Assembly.GetExecutingAssembly().CodeBase);
-            ctrl.Close();
+            inprocServer.SetValue("CodeBase", Assembly.GetExecutingAssembly().CodeBase);
+            inprocServer.Close();
             k.Close();
         }
 
@@ -271,13 +271,13 @@ namespace DalmeNo
             sb.Replace(@"HKEY_CLASSES_ROOT\", "");
             RegistryKey k = Registry.ClassesRoot.OpenSubKey(sb.ToString(), true);
             k.DeleteSubKey("Control", false);
-            RegistryKey ctrl = k.OpenSubKey("InprocServer32", true);
-            ctrl.DeleteValue("CodeBase", false);
-            ctrl.Close();
+            RegistryKey inprocServer = k.OpenSubKey("InprocServer32", true);
+            inprocServer.DeleteValue("CodeBase", false);
+            inprocServer.Close();
             k.Close();
         }
 
-        private void treeList1_GetSelectImage_1(object sender, DevExpress.XtraTreeList.GetSelectImageEventArgs e)
+        private void treeList1_GetSelectImage(object sender, DevExpress.XtraTreeList.GetSelectImageEventArgs e)
         {
             // Leaf nodes use their own imagen key. Nodes with children always show the
             // folder_open_32 or folder_32 icon, chosen by whether they are expanded. A node with
@@ -316,7 +316,7 @@ namespace DalmeNo
             treeList1.Refresh();
         }
 
-        private void treeList1_DoubleClick_1(object sender, EventArgs e)
+        private void treeList1_DoubleClick(object sender, EventArgs e)
         {
             if (treeList1.FocusedNode != null)
             {
