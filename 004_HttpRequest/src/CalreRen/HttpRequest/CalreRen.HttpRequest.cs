@@ -461,7 +461,7 @@ namespace CalreRen.HttpRequest
                 // Crear token de cancelación con timeout
                 using (var cts = new CancellationTokenSource(timeout))
                 {
-                    string body_Type = "";
+                    string bodyType = "";
                     _httpClient.DefaultRequestHeaders.Clear();
 
                     // Añadir encabezados guardados
@@ -472,7 +472,7 @@ namespace CalreRen.HttpRequest
                         // media type counts, so "application/json; charset=utf-8" picks JSON.
                         if (header.Key.ToLower().Contains("content-type"))
                         {
-                            body_Type = header.Value.Split(';')[0].Trim().ToLower();
+                            bodyType = header.Value.Split(';')[0].Trim().ToLower();
                             continue;
                         }
                         _httpClient.DefaultRequestHeaders.Add(header.Key, header.Value);
@@ -483,16 +483,16 @@ namespace CalreRen.HttpRequest
                     // go out with no body.
                     if (!string.IsNullOrWhiteSpace(tcBody))
                     {
-                        switch (body_Type)
+                        switch (bodyType)
                         {
                             case "text/plain":
-                                content = new StringContent(tcBody, Encoding.UTF8, body_Type);
+                                content = new StringContent(tcBody, Encoding.UTF8, bodyType);
                                 break;
                             case "application/xml":
-                                content = new StringContent(tcBody, Encoding.UTF8, body_Type);
+                                content = new StringContent(tcBody, Encoding.UTF8, bodyType);
                                 break;
                             case "application/json":
-                                content = new StringContent(tcBody, Encoding.UTF8, body_Type);
+                                content = new StringContent(tcBody, Encoding.UTF8, bodyType);
                                 break;
                             case "application/octet-stream":
                                 // For octet-stream, tcBody is read as a file path; if the file
@@ -509,7 +509,7 @@ namespace CalreRen.HttpRequest
                                 break;
                             default:
                                 // With no Content-Type the body goes as text/plain; any other type as given.
-                                content = new StringContent(tcBody, Encoding.UTF8, body_Type == "" ? "text/plain" : body_Type);
+                                content = new StringContent(tcBody, Encoding.UTF8, bodyType == "" ? "text/plain" : bodyType);
                                 break;
                         }
                     }
@@ -670,7 +670,7 @@ namespace CalreRen.HttpRequest
         /// The 30-minute client Timeout caps the total life of each stream.
         /// </summary>
         private HttpClient _httpClient;
-        private CancellationTokenSource _eventSource;
+        private CancellationTokenSource _cancellationSource;
         private bool _isConnected;
         private string _lastEventId;
         private int _reconnectTime;
@@ -711,7 +711,7 @@ namespace CalreRen.HttpRequest
             try
             {
                 // Cancels an earlier connection, also one still pending or waiting to reconnect.
-                if (_eventSource != null)
+                if (_cancellationSource != null)
                 {
                     Disconnect();
                 }
@@ -724,14 +724,11 @@ namespace CalreRen.HttpRequest
                 _url = url;
                 _eventHandler = eventHandler;
                 _connectionState = SSE_STATE_CONNECTING;
-                _eventSource = new CancellationTokenSource();
+                _cancellationSource = new CancellationTokenSource();
 
                 // Iniciar la conexión SSE en un hilo separado usando Task
-                var cancellationToken = _eventSource.Token;
-                Task.Run(() => {
-                    StartEventSourceConnection(cancellationToken);
-                    return cancellationToken; // Task<T> returns a value
-                });
+                var cancellationToken = _cancellationSource.Token;
+                Task.Run(() => StartEventSourceConnection(cancellationToken));
 
                 return true;
             }
@@ -752,12 +749,12 @@ namespace CalreRen.HttpRequest
             {
                 // Also cancels a first attempt or a reconnect wait still pending. OnClose is raised
                 // only if the connection had not already been reported closed.
-                if (_eventSource != null)
+                if (_cancellationSource != null)
                 {
                     bool yaCerrada = _connectionState == SSE_STATE_CLOSED;
-                    _eventSource.Cancel();
-                    _eventSource.Dispose();
-                    _eventSource = null;
+                    _cancellationSource.Cancel();
+                    _cancellationSource.Dispose();
+                    _cancellationSource = null;
                     _isConnected = false;
                     _connectionState = SSE_STATE_CLOSED;
 
@@ -1038,10 +1035,10 @@ namespace CalreRen.HttpRequest
                 _httpClient.Dispose();
                 _httpClient = null;
             }
-            if (_eventSource != null)
+            if (_cancellationSource != null)
             {
-                _eventSource.Dispose();
-                _eventSource = null;
+                _cancellationSource.Dispose();
+                _cancellationSource = null;
             }
         }
     }
